@@ -1,0 +1,12 @@
+namespace MelvaTia
+{
+    /// <summary>
+    /// Working states of a task.
+    /// </summary>
+    public enum  TaskStatus
+    {
+        Running,
+        Stoped,
+        Suspended
+    }
+}
