@@ -14,6 +14,7 @@ namespace MelvaTia
         [STAThread]
         static void Main(string[] args)
         {
+            log4net.Config.XmlConfigurator.Configure(new System.IO.FileInfo(System.IO.Path.Combine(Application.StartupPath, "log4net.config")));
             // The outer catch covers skin and rendering setup, shows the message, and does not
             // log.
             try

@@ -135,7 +135,7 @@ namespace MelvaTia
                     {
                         // A failing property is skipped and the rest of the object is still
                         // written.
-                        Console.WriteLine(ex);
+                        Console.WriteLine(ex.ToString());
                     }
                 }
             }

@@ -127,11 +127,12 @@ namespace MelvaTia.PowerSimLib
                 }
                 else
                 {
-                    // When the file does not exist yet, only the header row is written, so the
-                    // reading from this call is not recorded.
+                    // When the file does not exist yet, the header row is written first, then
+                    // this call's row through the branch above.
                     var file = new System.IO.StreamWriter(path, true, Encoding.Default);
                     file.WriteLine(string.Format("{0},{1},{2},{3},{4}", "Time", "IOUT","VOUT","ISET","VSET"));
                     file.Close();
+                    SaveDataToCsv();
                 }
             }
             catch (Exception ex)

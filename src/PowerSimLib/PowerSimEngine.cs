@@ -3,6 +3,7 @@ using System.Reflection;
 using System.IO.Ports;
 using DevExpress.XtraEditors;
 using log4net;
+using MelvaTia.Model;
 
 namespace MelvaTia.PowerSimLib
 {
@@ -121,12 +122,12 @@ namespace MelvaTia.PowerSimLib
                     if (device.VSET.Value == 0)
                         device.VSET.Value = this.Driver.GetChannelValue(device.VSET.PowerValueType, device.Address);
                     int status = Driver.GetStatus();
-                    // 255 means no usable status. Bit 0 is the output flag, and bit 1 selects mode
-                    // 1 over mode 0, e.g. 0x03 gives output on and mode 1.
+                    // 255 means no usable status. As in SCPIDriver.run, bit 1 is the output flag
+                    // and bit 2 selects CV over CC, e.g. 0x06 gives output on and CV.
                     if (status != 255)
                     {
-                        device.OutPut = ((status & 0x01) == 1 ) ;
-                        device.WorkingMode = (WorkingMode)((status & 0x02) == 2 ? 1 : 0);
+                        device.OutPut = ((status & 0x02) == 2 ) ;
+                        device.WorkingMode = (WorkingMode)((status & 0x04) == 4 ? 1 : 0);
                     }
                     // Logs every device on every tick, even when output is off.
                     device.SaveDataToCsv();

@@ -96,7 +96,13 @@ namespace MelvaTia.PowerSimLib
         public SerialPort SerialPort
         {
             get { return serialPort; }
-            set { serialPort = value; }
+            set
+            {
+                serialPort = value;
+                // A port handed in has its replies read by this driver, once.
+                serialPort.DataReceived -= serialPort_DataReceived;
+                serialPort.DataReceived += serialPort_DataReceived;
+            }
         }
         #endregion
 
@@ -108,6 +114,7 @@ namespace MelvaTia.PowerSimLib
             try
             {
                 // 处理数据接收的事件
+                SerialPort.DataReceived -= serialPort_DataReceived;
                 SerialPort.DataReceived += serialPort_DataReceived;
                 if (SerialPort != null && !SerialPort.IsOpen)
                 {
