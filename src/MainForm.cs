@@ -154,9 +154,12 @@ namespace MelvaTia
                 {
                     devicesView.Items.Add(new ListViewItem(cells));
                 }
-                for (int c = 0; c < cells.Length; c++)
+                else
                 {
-                    devicesView.Items[i].SubItems[c].Text = cells[c];
+                    for (int c = 0; c < cells.Length; c++)
+                    {
+                        devicesView.Items[i].SubItems[c].Text = cells[c];
+                    }
                 }
                 foreach (SamplePoint p in d.IOUT.Values)
                 {
