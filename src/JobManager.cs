@@ -107,14 +107,15 @@ namespace MelvaTia {
         private void timer_MicroTimerElapsed(object sender, MicroTimerEventArgs e) {
             try {
                 lock (Jobs) {
-                    // Time is whole milliseconds since the micro timer started, so a job fires
-                    // only on ticks whose elapsed time is an exact multiple of its Interval; with
-                    // Interval 250, ticks at 250, 500 and 750 ms fire, while a late tick at 501 ms
-                    // is skipped.
+                    // Time is whole milliseconds since the micro timer started. A job fires on the
+                    // first tick at or past each multiple of its Interval; with Interval 250, a
+                    // late tick at 501 ms after one at 499 ms fires. After a restart the first
+                    // tick fires only on an exact multiple.
+                    long last = time;
                     Time = e.ElapsedMicroseconds / 1000;
                     foreach (var job in Jobs) {
                         if (job.Enabled && job.Interval > 0) {
-                            if (time % job.Interval == 0) {
+                            if (time % job.Interval < (time > last ? time - last : 1)) {
                                 // Each job runs in its own try block so one failing job is logged
                                 // without stopping the jobs after it on the same tick.
                                 try {

@@ -59,7 +59,7 @@ namespace MelvaTia
             parent.AppendChild(ele);
             Type type = data.GetType();
             //基本数据类型
-            if (type.Equals(typeof(bool)) || type.Equals(typeof(int)) || type.Equals(typeof(uint)) || type.Equals(typeof(long)) || type.Equals(typeof(double)) || type.Equals(typeof(float)) || type.Equals(typeof(string)) || type.IsEnum)
+            if (type.Equals(typeof(bool)) || type.Equals(typeof(int)) || type.Equals(typeof(uint)) || type.Equals(typeof(long)) || type.Equals(typeof(double)) || type.Equals(typeof(float)) || type.Equals(typeof(string)) || type.Equals(typeof(DateTime)) || type.IsEnum)
             {
                 // Both branches need data to be non-null already, because data.GetType() has run
                 // above; a null here throws before reaching this check.
@@ -106,6 +106,7 @@ namespace MelvaTia
                           || attrType.Equals(typeof(double))
                           || attrType.Equals(typeof(float))
                           || attrType.Equals(typeof(string))
+                          || attrType.Equals(typeof(DateTime))
                           || attrType.IsEnum
                           )
                         {

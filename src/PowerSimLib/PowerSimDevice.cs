@@ -109,8 +109,8 @@ namespace MelvaTia.PowerSimLib
 
         /// <summary>
         /// Appends one row per call to the local day's file at StartupPath\Measure\yyyyMMdd.csv,
-        /// written with the system ANSI code page. The Measure folder must already exist. Any I/O
-        /// error is only written to the console.
+        /// ending in the device's Address, written with the system ANSI code page. The Measure
+        /// folder must already exist. Any I/O error is only written to the console.
         /// </summary>
         public void SaveDataToCsv()
         {
@@ -121,8 +121,8 @@ namespace MelvaTia.PowerSimLib
                 if (System.IO.File.Exists(path))
                 {
                     System.IO.StreamWriter file = new System.IO.StreamWriter(path, true, Encoding.Default);
-                    file.WriteLine(String.Format("{0},{1},{2},{3},{4}", System.DateTime.Now.ToString("HH:mm:ss.fff"),
-                                                                      this.IOUT.Value, this.VOUT.Value, this.ISET.Value, this.VSET.Value));
+                    file.WriteLine(String.Format("{0},{1},{2},{3},{4},{5}", System.DateTime.Now.ToString("HH:mm:ss.fff"),
+                                                                      this.IOUT.Value, this.VOUT.Value, this.ISET.Value, this.VSET.Value, this.Address));
                     file.Close();
                 }
                 else
@@ -130,7 +130,7 @@ namespace MelvaTia.PowerSimLib
                     // When the file does not exist yet, the header row is written first, then
                     // this call's row through the branch above.
                     var file = new System.IO.StreamWriter(path, true, Encoding.Default);
-                    file.WriteLine(string.Format("{0},{1},{2},{3},{4}", "Time", "IOUT","VOUT","ISET","VSET"));
+                    file.WriteLine(string.Format("{0},{1},{2},{3},{4},{5}", "Time", "IOUT","VOUT","ISET","VSET","Address"));
                     file.Close();
                     SaveDataToCsv();
                 }

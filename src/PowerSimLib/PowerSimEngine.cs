@@ -43,8 +43,8 @@ namespace MelvaTia.PowerSimLib
             set { info = value; }
         }
         /// <summary>
-        /// Requires Driver to be assigned and Info to hold at least one device. Any failure shows a
-        /// message and returns false without calling base.prepare().
+        /// Requires Driver to be assigned and Info to hold at least one device. Any failure closes
+        /// the port, shows a message and returns false without calling base.prepare().
         /// </summary>
         public override bool prepare()
         {
@@ -77,6 +77,11 @@ namespace MelvaTia.PowerSimLib
             }
             catch(Exception e)
             {
+                // A port opened above is closed again, so a later prepare can open it.
+                if (serialPort.IsOpen)
+                {
+                    serialPort.Close();
+                }
                 XtraMessageBox.Show(e.Message);
                 return false;
             }
@@ -94,9 +99,9 @@ namespace MelvaTia.PowerSimLib
         }
         public override void run()
         {
-            try
+            foreach (var device in info.Devices)
             {
-                foreach (var device in info.Devices)
+                try
                 {
                     if (device.OutPut)
                     {
@@ -132,10 +137,11 @@ namespace MelvaTia.PowerSimLib
                     // Logs every device on every tick, even when output is off.
                     device.SaveDataToCsv();
                 }
-            }
-            catch (Exception)
-            {
-
+                catch (Exception e)
+                {
+                    // One device's error is logged; the other devices are still polled.
+                    logger.Error(e);
+                }
             }
             base.run();
         }

@@ -355,7 +355,7 @@ namespace MelvaTia.PowerSimLib
                         //清除缓存中的数据
                         DataReceivedStr = "";
                         //发送开始指令，询问数据
-                        request += "\\n";
+                        request += "\n";
 
                         byte[] bytes = Encoding.ASCII.GetBytes(request);
 
@@ -482,6 +482,11 @@ namespace MelvaTia.PowerSimLib
                         default:
                             return result;
                     }
+                }
+                else
+                {
+                    // TryParse leaves 0 in result; a reply that is no number is a failed read.
+                    result = -1;
                 }
             }
             catch (Exception e)

@@ -11,7 +11,7 @@ namespace MelvaTia.Utils
         public static string RemoveNewLine(string input)
         {
             string outstr = input.Trim().Replace(Environment.NewLine, string.Empty);
-            outstr = outstr.Replace("\\r", string.Empty);
+            outstr = outstr.Replace("\r", string.Empty);
             outstr = outstr.Replace("@\n", string.Empty);
             return outstr;
         }

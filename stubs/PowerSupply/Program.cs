@@ -1,8 +1,8 @@
 // Stand-in for the bench power supply (a device): plays it on standard input and output, to be put
 // behind a pty by socat:
 //   socat pty,raw,echo=0,link=/tmp/ttyPSU EXEC:"mono stubs/PowerSupply/bin/Debug/net48/PowerSupply.exe"
-// Commands end in the two characters backslash and n, as SCPIDriver sends them; replies end in a
-// newline byte. With the output on, IOUT and VOUT follow the set values into a fixed load.
+// Commands and replies end in a newline byte. With the output on, IOUT and VOUT follow the set
+// values into a fixed load.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -30,12 +30,12 @@ namespace PowerSupply
             {
                 command.Append((char)b);
                 string text = command.ToString();
-                if (!text.EndsWith("\\n"))
+                if (!text.EndsWith("\n"))
                 {
                     continue;
                 }
                 command.Clear();
-                string answer = Answer(text.Substring(0, text.Length - 2).Trim());
+                string answer = Answer(text.Substring(0, text.Length - 1).Trim());
                 if (answer != null)
                 {
                     byte[] bytes = Encoding.ASCII.GetBytes(answer + "\n");

@@ -11,9 +11,10 @@ namespace MelvaTia.Tests
         class CountingTask : BackgroundTask
         {
             public int Runs;
+            public int Busy; // milliseconds each run takes
             public bool Ready = true;
             public override bool prepare() { return Ready; }
-            public override void run() { Runs++; }
+            public override void run() { Runs++; Thread.Sleep(Busy); }
         }
 
         class ThrowingJob : RealTimeJob
@@ -45,6 +46,26 @@ namespace MelvaTia.Tests
             {
                 manager.MultiCore = true;
             }
+        }
+
+        [Fact]
+        public void JobRunsOnceAnIntervalWhenAnotherJobMakesTheTicksLate()
+        {
+            CountingTask slow = new CountingTask() { Interval = 1, Busy = 7 };
+            CountingTask task = new CountingTask() { Interval = 50 };
+            try
+            {
+                manager.AddJob(slow);
+                manager.AddJob(task);
+                manager.Start();
+                Thread.Sleep(1000);
+            }
+            finally
+            {
+                manager.RemoveJob(slow);
+                manager.RemoveJob(task);
+            }
+            Assert.InRange(task.Runs, 10, 21);
         }
 
         [Fact]

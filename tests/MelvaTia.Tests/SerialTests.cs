@@ -65,7 +65,7 @@ namespace MelvaTia.Tests
                 App.Application.Quit();
                 Assert.False(driver.IsOpen);
                 string[] lines = File.ReadAllLines(csv);
-                Assert.Equal("Time,IOUT,VOUT,ISET,VSET", lines[0]);
+                Assert.Equal("Time,IOUT,VOUT,ISET,VSET,Address", lines[0]);
                 Assert.Equal(taken + 1, lines.Length); // a row per valid reading, the first one too
                 Assert.All(lines, l => Assert.True(l == lines[0] || l.Contains(",0.5,5,")));
             }
@@ -76,7 +76,7 @@ namespace MelvaTia.Tests
         {
             Dictionary<string, string> replies = new Dictionary<string, string>()
             {
-                { "*IDN?", "fake" }, { "ISET1?", "1.500" }, { "IOUT1?", "1.5" }, { "VSET1?", "5.00" }, { "STATUS?", "110" },
+                { "*IDN?", "fake" }, { "ISET1?", "1.500" }, { "IOUT1?", "1.5" }, { "VSET1?", "5.00" }, { "VOUT1?", "ERR" }, { "STATUS?", "110" },
             };
             using (Socat pair = Socat.Pair())
             using (FileStream device = new FileStream(pair.Link + "-far", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
@@ -91,10 +91,10 @@ namespace MelvaTia.Tests
                     {
                         command.Append((char)b);
                         string text = command.ToString();
-                        if (text.EndsWith("\\n"))
+                        if (text.EndsWith("\n"))
                         {
                             command.Clear();
-                            byte[] reply = Encoding.ASCII.GetBytes(replies[text.Substring(0, text.Length - 2)] + "\n");
+                            byte[] reply = Encoding.ASCII.GetBytes(replies[text.Substring(0, text.Length - 1)] + "\n");
                             answer.Write(reply, 0, reply.Length);
                             answer.Flush();
                         }
@@ -108,6 +108,7 @@ namespace MelvaTia.Tests
                 Assert.Equal(1.5, driver.GetChannelValue(PowerValueType.ISET, 1));
                 Assert.Equal(-1, driver.GetChannelValue(PowerValueType.IOUT, 1));
                 Assert.Equal(-1, driver.GetChannelValue(PowerValueType.VSET, 1));
+                Assert.Equal(-1, driver.GetChannelValue(PowerValueType.VOUT, 1));
                 Assert.Equal(6, driver.GetStatus());
                 replies["STATUS?"] = "102";
                 Assert.Equal(255, driver.GetStatus());
@@ -136,7 +137,7 @@ namespace MelvaTia.Tests
                 engine.Stop();
                 Assert.False(engine.SerialPort.IsOpen);
                 Assert.False(JobManager.GetInstance().Running);
-                Assert.Contains(File.ReadAllLines(csv), l => l.EndsWith(",0.5,5,1,5"));
+                Assert.Contains(File.ReadAllLines(csv), l => l.EndsWith(",0.5,5,1,5,1"));
             }
         }
     }

@@ -33,6 +33,12 @@ namespace MelvaTia.Tests
                 // An element whose type is not registered is dropped.
                 serializer.Types.Remove("PowerSimDevice");
                 Assert.Empty(((MelvaTiaInfo)serializer.DeSerialize(file)).Devices);
+
+                // A DateTime property is written as a value, not followed into its own properties.
+                serializer.Types["SamplePoint"] = typeof(SamplePoint);
+                SamplePoint point = new SamplePoint() { Time = new System.DateTime(2026, 12, 14, 8, 30, 15), Value = 0.5 };
+                serializer.Serialize(file, point);
+                Assert.Equal(point, (SamplePoint)serializer.DeSerialize(file));
             }
             finally
             {
