@@ -116,7 +116,7 @@ namespace MelvaTia
                             object attrValue = info.GetValue(data, null);
                             if (attrValue != null)
                             {
-                                attribute.Value = info.GetValue(data, null).ToString();
+                                attribute.Value = attrValue.ToString();
                             }
                             ele.Attributes.Append(attribute);
                         }

@@ -132,7 +132,7 @@ namespace MelvaTia.PowerSimLib
                     if (status != 255)
                     {
                         device.OutPut = ((status & 0x02) == 2 ) ;
-                        device.WorkingMode = (WorkingMode)((status & 0x04) == 4 ? 1 : 0);
+                        device.WorkingMode = (status & 0x04) == 4 ? WorkingMode.CV : WorkingMode.CC;
                     }
                     // Logs every device on every tick, even when output is off.
                     device.SaveDataToCsv();

@@ -263,10 +263,8 @@ namespace MelvaTia.PowerSimLib
                     if (device.OutPut)
                     {
                         // 得到电压和电流，在输出打开的情况下
-                        double i = -1;
-                        double v = -1;
-                        i = GetChannelValue(device.IOUT.PowerValueType, device.Address);
-                        v = GetChannelValue(device.VOUT.PowerValueType, device.Address);
+                        double i = GetChannelValue(device.IOUT.PowerValueType, device.Address);
+                        double v = GetChannelValue(device.VOUT.PowerValueType, device.Address);
                         // Readings outside 0 to the rated value, including the -1 from a failed
                         // read, are dropped. They never reach the queues or the CSV.
                         if (i >= 0 && i <= device.RatedCurrent && v >= 0 && v <= device.RatedVoltage)
@@ -329,7 +327,7 @@ namespace MelvaTia.PowerSimLib
                     // Only the last segment after an "@\r" or "@\n" separator is kept as the
                     // reply.
                     s = s.Split(new string[] { "@\r", "@\n" }, StringSplitOptions.RemoveEmptyEntries).Last();
-                    DataReceivedStr = StringHelper.RemoveNewLine(s); ;
+                    DataReceivedStr = StringHelper.RemoveNewLine(s);
                 }
             }
             finally
@@ -439,11 +437,10 @@ namespace MelvaTia.PowerSimLib
             double result = -1;
             try
             {
-                string data = "";
                 string c = string.Format("{0}{1}?",
                             type.ToString(),
                             ch);
-                data = SendCommand(c);
+                string data = SendCommand(c);
 
                 // Only one fixed layout is accepted. Currents need the point at index 1 and 5
                 // characters, as in "1.234". Voltages need the point at index 2, as in "12.34".

@@ -49,7 +49,6 @@ namespace MelvaTia.PowerSimLib
                 lock (_queue)
                 {
                     List<SamplePoint> list = new List<SamplePoint>();
-                    list.Clear();
                     SamplePoint p;
                     while (_queue.TryDequeue(out p)) list.Add(p);
                     return list;
