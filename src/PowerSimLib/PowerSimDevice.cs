@@ -11,9 +11,9 @@ namespace MelvaTia.PowerSimLib
         {
         }
 
-        public PowerSimDevice(int add)
+        public PowerSimDevice(int address)
         {
-            address = add;
+            this.address = address;
         }
 
         private string name = "";

@@ -26,7 +26,7 @@ namespace MelvaTia.PowerSimLib
 
         Thread thread;
         private bool running;
-        private object syc = new object();
+        private object sync = new object();
         String DataReceivedStr = "";
         private ILog logger = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
         private MelvaTiaInfo info = new MelvaTiaInfo();
@@ -344,7 +344,7 @@ namespace MelvaTia.PowerSimLib
         {
             // Commands from the polling thread and from callers share DataReceivedStr. The lock
             // lets only one request wait for a reply at a time.
-            lock (syc)
+            lock (sync)
             {
                 try
                 {
